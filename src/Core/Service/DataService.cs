@@ -3,9 +3,8 @@ using System.Collections.Generic;
 using System.Windows;
 using CodeTitans.JSon;
 using System.IO;
-using RWXML.Messages.Core;
+using RWXComLibrary.Service;
 using System.Xml.Serialization;
-using RWXML.Messages;
 using fastJSON;
 
 namespace quaravel.IntegratedMarketing.Core.Service
