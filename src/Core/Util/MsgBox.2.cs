@@ -24,6 +24,6 @@ namespace quaravel.IntegratedMarketing.Core.Util
     /// <param name="owner">模式</param>
     /// <param name="Text">信息</param>
     /// <returns></returns>
-    public delegate MessageBoxResult DelegateShow(MsgBoxType Type, Window owner, String Text);
+    public delegate MessageBoxResult DelegateShow(MsgBoxType Type, FrameworkElement owner, String Text);
 
 }
