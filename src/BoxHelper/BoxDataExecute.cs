@@ -308,7 +308,7 @@ namespace BoxHelper
                 AgentID = GetSetting(username);
                 if (AgentID == "")
                 {
-                    AgentID = JsonConvert.DeserializeObject<agentid>(ValidateNetwork.GetURLText(getAgentid_Url + boxData.sUserName)).AgentID;
+                    AgentID = JsonConvert.DeserializeObject<agentid>(ValidateNetwork.GetURLText(getAgentid_Url + username)).AgentID;
                     SaveSetting(username, AgentID);
                 }
             }
