@@ -65,12 +65,11 @@ namespace VendorApi
         private static JToken Answer(HttpListenerRequest request)
         {
             Func<string, string> query = name => (request.QueryString[name] ?? "").Trim();
-            JObject webOem = VendorData.Read<JObject>("webOem") ?? new JObject();
             string path = request.Url.AbsolutePath.TrimStart('/').ToLowerInvariant();
             switch (path)
             {
                 case "api/oem.php":
-                    return webOem[query("vid")];
+                    return Lookup("webOem", query("vid"));
                 case "api/ip.php":
                     return request.RemoteEndPoint.Address.ToString();
                 case "api/time.php":
@@ -83,6 +82,7 @@ namespace VendorApi
                 case "index.php":
                     return query("a") == "UserSoft" ? Lookup("userSofts", query("username")) : null;
             }
+            JObject webOem = VendorData.Read<JObject>("webOem") ?? new JObject();
             bool announceLink = webOem.Properties().Any(oem =>
                 oem.Value["AnnounceLink"] != null && new Uri((string)oem.Value["AnnounceLink"]).AbsolutePath.TrimStart('/').ToLowerInvariant() == path);
             return announceLink ? VendorData.Read<JArray>("announces") : null;
