@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Text;
 using BoxHelper;
 using quaravel.IntegratedMarketing.Core.Service;
 using RWXComLibrary.APISdk.EnumData;
@@ -71,6 +73,14 @@ namespace Tests
             Assert.Equal("saved", BoxDataExecute.boxData.sUserName);
             Assert.Equal("pw", BoxDataExecute.boxData.sPassword);
             Assert.True(BoxDataExecute.boxData.isSaveLogin);
+        }
+
+        [Fact]
+        public void AnnouncementTextIsDecoded()
+        {
+            Assert.Equal("公告", BoxDataExecute.DeEncoderBase64(Convert.ToBase64String(Encoding.UTF8.GetBytes("公告"))));
+            Assert.False(BoxDataExecute.IsBase64Formatted("not base64!"));
+            Assert.Equal("", BoxDataExecute.DeEncoderBase64("not base64!"));
         }
     }
 }

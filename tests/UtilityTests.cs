@@ -34,6 +34,18 @@ namespace Tests
         }
 
         [Fact]
+        public void XmlSettingsAreWrittenOverAndReadBack()
+        {
+            string file = Path.Combine(NewFolder(), "settings.xml");
+            Assert.Null(ConfigXML.Deserialize<string[]>(file));
+            Assert.True(ConfigXML.Serialize(file, new[] { "a", "b", "c" }));
+            Assert.True(ConfigXML.Serialize(file, new[] { "d" }));
+            Assert.Equal(new[] { "d" }, ConfigXML.Deserialize<string[]>(file));
+            File.WriteAllText(file, "<broken");
+            Assert.Null(ConfigXML.Deserialize<string[]>(file));
+        }
+
+        [Fact]
         public void TimeHelpersCountFromTheEightOClockBase()
         {
             DateTime start = new DateTime(2020, 1, 1);
