@@ -15,7 +15,7 @@ namespace Tests
             // Mono runs a link given to Process.Start as a program looked up in PATH, so a script of the
             // test's own at PATH/https:/shop.test/a%20b records the one link that gets through; any
             // other link that reached Process.Start would throw, as no such program is there.
-            string dir = Path.Combine(Path.GetTempPath(), "box-open-" + Guid.NewGuid().ToString("N"));
+            string dir = TestSetup.NewFolder();
             string program = Path.Combine(dir, "https:", "shop.test", "a%20b");
             Directory.CreateDirectory(Path.GetDirectoryName(program));
             File.WriteAllText(program, "#!/bin/sh\necho opened > '" + program + ".log'\n");

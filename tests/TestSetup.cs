@@ -19,6 +19,13 @@ namespace Tests
             Environment.SetEnvironmentVariable("VENDOR_DATA", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "vendor-data.json"));
         }
 
+        public static string NewFolder()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "box-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
         public static int FreePort()
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);

@@ -13,17 +13,10 @@ namespace Tests
 {
     public class UtilityTests
     {
-        static string NewFolder()
-        {
-            string dir = Path.Combine(Path.GetTempPath(), "box-tests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            return dir;
-        }
-
         [Fact]
         public void IniKeysAreWrittenAndReadBack()
         {
-            string file = Path.Combine(NewFolder(), "box.ini");
+            string file = Path.Combine(TestSetup.NewFolder(), "box.ini");
             ConfigIni.WriteValue("Login", "User", "tester", file);
             ConfigIni.WriteValue("Login", "Server", "local", file);
             ConfigIni.WriteValue("Login", "User", "other", file);
@@ -36,7 +29,7 @@ namespace Tests
         [Fact]
         public void XmlSettingsAreWrittenOverAndReadBack()
         {
-            string file = Path.Combine(NewFolder(), "settings.xml");
+            string file = Path.Combine(TestSetup.NewFolder(), "settings.xml");
             Assert.Null(ConfigXML.Deserialize<string[]>(file));
             Assert.True(ConfigXML.Serialize(file, new[] { "a", "b", "c" }));
             Assert.True(ConfigXML.Serialize(file, new[] { "d" }));
@@ -112,7 +105,7 @@ namespace Tests
         [Fact]
         public void FilesAreListedByExtension()
         {
-            string dir = NewFolder();
+            string dir = TestSetup.NewFolder();
             foreach (string name in new[] { "a.txt", "b.log", "c.ini" })
                 File.WriteAllText(Path.Combine(dir, name), "");
             string[] files = ExDirectory.GetFiles(dir, new[] { "txt", "*.log" });
