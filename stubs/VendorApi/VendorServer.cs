@@ -80,7 +80,7 @@ namespace VendorApi
                     JToken agent = Lookup("agents", query("username"));
                     return agent == null ? null : new JObject(new JProperty("AgentID", agent));
                 case "index.php":
-                    return query("a") == "UserSoft" ? Lookup("userSofts", query("username")) : null;
+                    return query("a") == "UserSoft" ? Lookup("userSofts", query("username")) ?? new JArray() : null;
             }
             JObject webOem = VendorData.Read<JObject>("webOem") ?? new JObject();
             bool announceLink = webOem.Properties().Any(oem =>
