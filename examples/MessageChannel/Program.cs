@@ -9,11 +9,13 @@ namespace MessageChannel
 {
     public static class Program
     {
+        private const string HookedClass = "Box", HookedMethod = "Login";
+
         public static int Main(string[] args)
         {
             AutoResetEvent arrived = new AutoResetEvent(false);
             PortCommServer box = new PortCommServer();
-            box.HookMessageReceived("Box", "Login", (sender, message) =>
+            box.HookMessageReceived(HookedClass, HookedMethod, (sender, message) =>
                 sender.SendMessage(new MessageBase { MessageId = message.MessageId, Direction = "R", Class = message.Class, Method = message.Method + "Answered" }));
             box.MessageReceived += (sender, message) => { Console.WriteLine("Box received {0}.{1}", message.Class, message.Method); arrived.Set(); };
 
@@ -31,7 +33,7 @@ namespace MessageChannel
                     continue;
                 }
                 MessageBase request = new MessageBase { Class = name[0], Method = name[1] };
-                if (string.Equals(name[0], "Box", StringComparison.OrdinalIgnoreCase) && string.Equals(name[1], "Login", StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(name[0], HookedClass, StringComparison.OrdinalIgnoreCase) && string.Equals(name[1], HookedMethod, StringComparison.OrdinalIgnoreCase))
                 {
                     MessageBase reply = product.SendWaitResponse(request);
                     Console.WriteLine(reply == null ? "No reply to " + arg : string.Format("Reply to {0}: {1}.{2}", arg, reply.Class, reply.Method));
