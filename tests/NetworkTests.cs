@@ -31,6 +31,10 @@ namespace Tests
             Assert.Null(DataService.GetOEM("Missing"));
             Assert.Single(DataService.Announces_Pop);
             Assert.Equal(2, DataService.Announces_NoPop.Count);
+
+            File.WriteAllText(Path.Combine(PathService.ResPath, "OEM"), "9");
+            DataService.InitService();
+            Assert.Null(DataService.GetOEM("tITLE"));
         }
 
         [Fact]
@@ -40,6 +44,7 @@ namespace Tests
             Assert.InRange(ValidateNetwork.GetDatatime(), DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1));
             Assert.Equal(1.7, ValidateNetwork.GetSoftVersion(1));
             Assert.Equal(9999.9999, ValidateNetwork.GetSoftVersion(2));
+            Assert.Equal("1.7", ValidateNetwork.GetURLText(TestSetup.Listen(c => "1.7")));
         }
 
         [Fact]
@@ -85,29 +90,32 @@ namespace Tests
         }
 
         [Fact]
-        public void WinHttpFollowsARedirectWithItsCookieAndPostsABody()
+        public void WinHttpFollowsRedirectsWithTheirCookiesAndPostsABody()
         {
             string site = TestSetup.Listen(c =>
             {
-                if (c.Request.Url.AbsolutePath != "/login")
+                if (c.Request.Url.AbsolutePath == "/home")
                     return c.Request.HttpMethod + " " + c.Request.Headers["Cookie"] + " " + new StreamReader(c.Request.InputStream).ReadToEnd();
                 c.Response.StatusCode = 302;
-                c.Response.AddHeader("Location", c.Request.Url.GetLeftPart(UriPartial.Authority) + "/home");
+                c.Response.AddHeader("Location", c.Request.Url.AbsolutePath == "/login" ? "home" : "loop");
                 c.Response.AddHeader("Set-Cookie", "sid=abc; path=/");
                 return "";
             });
-            WinHttpRequest get = WinHttpRequest.Create(site + "login", "GET", null);
-            get.CookieCollection = new WinHttpCookieCollection();
-            Assert.Equal("GET sid=abc ", get.ResponseText());
+            WinHttpRequest login = WinHttpRequest.Create(site + "login", "POST", null);
+            login.CookieCollection = new WinHttpCookieCollection();
+            Assert.Equal("GET sid=abc ", login.ResponseText("user=tester", Encoding.UTF8));
+            Assert.Equal("", login.CookieCollection.GetCookies("http://other.test/"));
+            Assert.Equal("", WinHttpRequest.Create(site + "loop", "GET", null).ResponseText());
 
             WinHttpRequest post = WinHttpRequest.Create(site + "home", "POST", site);
             Assert.Equal("POST  a=1&b=2", post.ResponseText("a=1&b=2", Encoding.UTF8));
 
             WinHttpCookieCollection cookies = new WinHttpCookieCollection();
-            cookies.AddCookieByResponseHeaders("HTTP/1.1 200 OK\r\nSet-Cookie: cart=7; domain=.Shop.test; path=/Cart\r\n");
+            cookies.AddCookieByResponseHeaders("HTTP/1.1 200 OK\r\nSet-Cookie: cart=7; domain=.Shop.test; path=/Cart\r\nSet-Cookie: sid=abc; Max-Age=3600; SameSite=Lax\r\n", "login.test");
             Assert.Equal("cart=7", cookies.GetCookies("http://www.shop.test/cart/list"));
             Assert.Equal("", cookies.GetCookies("http://www.shop.test/account"));
             Assert.Equal("", cookies.GetCookies("http://other.test/cart"));
+            Assert.Equal("sid=abc", cookies.GetCookies("http://login.test/"));
         }
     }
 }

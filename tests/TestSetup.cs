@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -45,7 +46,7 @@ namespace Tests
             return server;
         }
 
-        /// <summary>A listener of the test's own on 127.0.0.1 that answers each request with the body the handler gives.</summary>
+        /// <summary>A listener of the test's own on 127.0.0.1 that answers each request with the body the handler gives, deflated where the request allows it.</summary>
         public static string Listen(Func<HttpListenerContext, string> handler)
         {
             string prefix = "http://127.0.0.1:" + FreePort() + "/";
@@ -58,7 +59,14 @@ namespace Tests
                 {
                     HttpListenerContext context = listener.GetContext();
                     byte[] body = Encoding.UTF8.GetBytes(handler(context));
-                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    Stream output = context.Response.OutputStream;
+                    if ((context.Request.Headers["Accept-Encoding"] ?? "").Contains("deflate"))
+                    {
+                        context.Response.AddHeader("Content-Encoding", "deflate");
+                        output = new DeflateStream(output, CompressionMode.Compress);
+                    }
+                    output.Write(body, 0, body.Length);
+                    output.Close();
                     context.Response.Close();
                 }
             }) { IsBackground = true }.Start();

@@ -39,6 +39,7 @@ namespace quaravel.IntegratedMarketing.Core
                 hWebRequest.Accept = "text/html, application/xhtml+xml, */*";
                 hWebRequest.Headers.Add(HttpRequestHeader.AcceptLanguage, "zh-CN,zh");
                 hWebRequest.Headers.Add(HttpRequestHeader.AcceptEncoding, "deflate");
+                hWebRequest.AutomaticDecompression = DecompressionMethods.Deflate;
                 hWebRequest.UserAgent = "Net Surfing Company";
                 hWebRequest.KeepAlive = false;
                 hWebRequest.Timeout = Timeout * 1000;

@@ -45,6 +45,7 @@ namespace quaravel.IntegratedMarketing.Core.Service
         public static void LoadOEMData()
         {
             OEM = new Dictionary<string, string>();
+            LowerOEM = new Dictionary<string, string>();
 
 
             string vid = "";

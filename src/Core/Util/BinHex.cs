@@ -49,7 +49,7 @@ namespace quaravel.IntegratedMarketing.Core.Util
             }
             //最大处理四个字节 
             int iRet = 0;
-            for (int i = Bin.Length - 1; i > -1 && i < 4; i--)
+            for (int i = Bin.Length - 1; i > -1; i--)
             {
                 if (i == Bin.Length - 1)
                 {

@@ -211,7 +211,11 @@ namespace quaravel.IntegratedMarketing.Core.Util
                             {
                                 using (CryptoStream CStream = new CryptoStream(_Stream1, RMD.CreateDecryptor(), CryptoStreamMode.Read))
                                 {
-                                    CStream.Read(strDecrypt, 0, strDecrypt.Length);
+                                    int ReadLength = 0, Count;
+                                    while ((Count = CStream.Read(strDecrypt, ReadLength, strDecrypt.Length - ReadLength)) > 0)
+                                    {
+                                        ReadLength += Count;
+                                    }
                                 }
                             }
                             if (strDecrypt.Length > i32SrcSize)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Net;
+using System.Globalization;
 using System.Text.RegularExpressions;
 namespace quaravel.IntegratedMarketing.Core.Util
 {
@@ -38,7 +39,8 @@ namespace quaravel.IntegratedMarketing.Core.Util
         {
             DomainList = new List<WinHttpDomain>();    
         }
-        public void AddCookieByResponseHeaders(string ResponseHeaders)
+        /// <param name="RequestHost">应答的主机和端口，没有Domain属性的Cookie只属于它</param>
+        public void AddCookieByResponseHeaders(string ResponseHeaders, string RequestHost)
         {
             string[] strHeaders = ResponseHeaders.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
             Regex reg = new Regex("(.*?)=(.*?)(; ?|$)((HttpOnly|Secure)$)?");
@@ -51,7 +53,7 @@ namespace quaravel.IntegratedMarketing.Core.Util
                     {
                         string Name = "";
                         string Value = "";
-                        string Domain = "*";
+                        string Domain = RequestHost;
                         string Path = "/";
                         DateTime Expires = DateTime.MaxValue;
                         foreach (Match ItemMatch in reg.Matches(strCookie))
@@ -67,7 +69,7 @@ namespace quaravel.IntegratedMarketing.Core.Util
                                 case "EXPIRES":
                                     try
                                     {
-                                        Expires = Convert.ToDateTime(ItemMatch.Groups[2].Value);
+                                        Expires = Convert.ToDateTime(ItemMatch.Groups[2].Value, CultureInfo.InvariantCulture);
                                     }
                                     catch
                                     {
@@ -75,8 +77,12 @@ namespace quaravel.IntegratedMarketing.Core.Util
                                     }
                                     break;
                                 default:
-                                    Name = ItemMatch.Groups[1].Value;
-                                    Value = ItemMatch.Groups[2].Value;
+                                    //只有第一对是名称和值，其后的Max-Age、SameSite等是属性
+                                    if (Name == "")
+                                    {
+                                        Name = ItemMatch.Groups[1].Value;
+                                        Value = ItemMatch.Groups[2].Value;
+                                    }
                                     break;
                             }
                         }
@@ -273,7 +279,7 @@ namespace quaravel.IntegratedMarketing.Core.Util
             request.RequestHeaders.Add(HttpRequestHeader.Accept, "text/html, application/xhtml+xml, */*");
             request.RequestHeaders.Add(HttpRequestHeader.AcceptLanguage, "zh-Hans-CN,zh-Hans;q=0.5");
             request.RequestHeaders.Add(HttpRequestHeader.AcceptCharset, "utf-8,GBK;q=0.7,*;q=0.3");
-            request.RequestHeaders.Add(HttpRequestHeader.AcceptEncoding, "deflate");
+            request.RequestHeaders.Add(HttpRequestHeader.AcceptEncoding, "identity"); //WinHTTP不解压应答
             request.RequestHeaders.Add(HttpRequestHeader.UserAgent, "Mozilla/5.0 (compatible; MSIE 9.0; Windows NT 6.1; Trident/5.0)");
             if (Method == "POST")
             {
@@ -299,9 +305,12 @@ namespace quaravel.IntegratedMarketing.Core.Util
             winhttp.Option[WinHttp.WinHttpRequestOption.WinHttpRequestOption_EnableRedirects] = false;
             winhttp.Option[WinHttp.WinHttpRequestOption.WinHttpRequestOption_EnableHttp1_1] = true;
             string url = m_RequestUri.AbsoluteUri;
+            string Method = m_Method;
+            int Redirects = 0;
             while (!string.IsNullOrEmpty(url))
             {
-                winhttp.Open(m_Method, url, Type.Missing);
+                Uri RequestUri = new Uri(url);
+                winhttp.Open(Method, url, Type.Missing);
                 if (m_Referer != null)
                 {
                     winhttp.SetRequestHeader("Referer", m_Referer.AbsoluteUri);
@@ -330,10 +339,21 @@ namespace quaravel.IntegratedMarketing.Core.Util
                 {
                     winhttp.Send(PostData);
                 }
-                url = (winhttp.Status / 100 == 3 ? winhttp.GetResponseHeader("Location") : "");
+                //同WinHTTP，最多跟随10次重定向
+                url = (winhttp.Status / 100 == 3 && Redirects++ < 10 ? winhttp.GetResponseHeader("Location") : "");
+                if (!string.IsNullOrEmpty(url))
+                {
+                    url = new Uri(RequestUri, url).AbsoluteUri;
+                    if (winhttp.Status != 307 && winhttp.Status != 308)
+                    {
+                        //301、302、303之后以GET请求新地址，不再发送数据
+                        Method = "GET";
+                        PostData = null;
+                    }
+                }
                 if (m_CookieCollection != null)
                 {
-                    m_CookieCollection.AddCookieByResponseHeaders(winhttp.GetAllResponseHeaders());
+                    m_CookieCollection.AddCookieByResponseHeaders(winhttp.GetAllResponseHeaders(), RequestUri.Authority);
                 }
             }
             return winhttp.ResponseText;
@@ -356,9 +376,12 @@ namespace quaravel.IntegratedMarketing.Core.Util
             winhttp.Option[WinHttp.WinHttpRequestOption.WinHttpRequestOption_EnableRedirects] = false;
             winhttp.Option[WinHttp.WinHttpRequestOption.WinHttpRequestOption_EnableHttp1_1] = true;
             string url = m_RequestUri.AbsoluteUri;
+            string Method = m_Method;
+            int Redirects = 0;
             while (!string.IsNullOrEmpty(url))
             {
-                winhttp.Open(m_Method, url, Type.Missing);
+                Uri RequestUri = new Uri(url);
+                winhttp.Open(Method, url, Type.Missing);
                 if (m_Referer != null)
                 {
                     winhttp.SetRequestHeader("Referer", m_Referer.AbsoluteUri);
@@ -387,10 +410,21 @@ namespace quaravel.IntegratedMarketing.Core.Util
                 {
                     winhttp.Send(PostData);
                 }
-                url = (winhttp.Status / 100 == 3 ? winhttp.GetResponseHeader("Location") : "");
+                //同WinHTTP，最多跟随10次重定向
+                url = (winhttp.Status / 100 == 3 && Redirects++ < 10 ? winhttp.GetResponseHeader("Location") : "");
+                if (!string.IsNullOrEmpty(url))
+                {
+                    url = new Uri(RequestUri, url).AbsoluteUri;
+                    if (winhttp.Status != 307 && winhttp.Status != 308)
+                    {
+                        //301、302、303之后以GET请求新地址，不再发送数据
+                        Method = "GET";
+                        PostData = null;
+                    }
+                }
                 if (m_CookieCollection != null)
                 {
-                    m_CookieCollection.AddCookieByResponseHeaders(winhttp.GetAllResponseHeaders());
+                    m_CookieCollection.AddCookieByResponseHeaders(winhttp.GetAllResponseHeaders(), RequestUri.Authority);
                 }
             }
             return (byte[])winhttp.ResponseBody;
