@@ -114,6 +114,22 @@ namespace quaravel.IntegratedMarketing.Core.Util
             }
         }
         /// <summary>
+        /// 由块头得出加密数据块的总长度，块头不全时返回0
+        /// </summary>
+        /// <param name="EnBin">以加密数据块开头的数据</param>
+        public static int BlockLength(IList<byte> EnBin)
+        {
+            if (EnBin == null || EnBin.Count < 1 + 2 + 4)
+            {
+                return 0;
+            }
+            byte bRand = EnBin[0];
+            int i32DircSize = BinHex.Bytes2Int(BinHex.BytesXor(bRand, new byte[] { EnBin[1], EnBin[2] }));
+            int i32SrcSize = BinHex.Bytes2Int(BinHex.BytesXor(bRand, new byte[] { EnBin[3], EnBin[4], EnBin[5], EnBin[6] }));
+            //密文按16字节填充(至少一个字节)，与32字节的IV和密钥混在一起
+            return 1 + 2 + 4 + i32DircSize + (i32SrcSize / 16 + 1) * 16 + 32;
+        }
+        /// <summary>
         /// 解密
         /// </summary>
         /// <param name="EnBin">要解密的数据</param>

@@ -2,6 +2,7 @@
 
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net.Sockets;
 using System.Threading;
 using quaravel.IntegratedMarketing.Core.Util;
@@ -53,6 +54,10 @@ namespace quaravel.IntegratedMarketing.GenericMessage.PortComm
         /// 钩子线程锁
         /// </summary>
         private object _HookLock = new object();
+        /// <summary>
+        /// 已收到、还不成一个报文的数据
+        /// </summary>
+        private List<byte> _Received = new List<byte>();
         #endregion 字段
 
         /// <summary>
@@ -164,6 +169,9 @@ namespace quaravel.IntegratedMarketing.GenericMessage.PortComm
         {
             lock (_InstanceLock)
             {
+                if (_client == null) //已断开或未曾连接
+                    return;
+
                 _client.Close();
                 _client = null;
 
@@ -222,13 +230,16 @@ namespace quaravel.IntegratedMarketing.GenericMessage.PortComm
                 DateTime dt = DateTime.Now;
                 while ((DateTime.Now - dt).TotalMilliseconds < 60000) //60s
                 {
-                    if (!WaitList.ContainsKey(Msg.MessageId))
-                        break;
-
-                    if (WaitList[Msg.MessageId] != null)
+                    lock (_WaitListLock)
                     {
-                        Obj = (MessageBase)WaitList[Msg.MessageId];
-                        break;
+                        if (!WaitList.ContainsKey(Msg.MessageId))
+                            break;
+
+                        if (WaitList[Msg.MessageId] != null)
+                        {
+                            Obj = (MessageBase)WaitList[Msg.MessageId];
+                            break;
+                        }
                     }
 
                     Thread.Sleep(100);
@@ -295,8 +306,19 @@ namespace quaravel.IntegratedMarketing.GenericMessage.PortComm
         {
             lock (_InstanceLock)
             {
-                _stream.EndWrite(result);
-                _stream.Flush();
+                if (_stream == null) //发送完成前已断开
+                    return;
+
+                try
+                {
+                    _stream.EndWrite(result);
+                    _stream.Flush();
+                }
+                catch (IOException)
+                {
+                    //对端已断开
+                    Disconnect();
+                }
             }
         }
 
@@ -313,16 +335,31 @@ namespace quaravel.IntegratedMarketing.GenericMessage.PortComm
                     byte[] Buffer = (byte[])result.AsyncState;
                     if (Length > 0)
                     {
-                        byte[] Data = new byte[Length];
-                        Array.Copy(Buffer, 0, Data, 0, Length);
-                        Data = RWXEncrypt.Decrypt(Data);
+                        //一次读到的可能是报文的一部分，也可能是多个报文
+                        _Received.AddRange(new ArraySegment<byte>(Buffer, 0, Length));
+                        int BlockLength;
+                        while ((BlockLength = RWXEncrypt.BlockLength(_Received)) > 0 && BlockLength <= _Received.Count)
+                        {
+                            byte[] Data = _Received.GetRange(0, BlockLength).ToArray();
+                            _Received.RemoveRange(0, BlockLength);
+                            Data = RWXEncrypt.Decrypt(Data);
 
-                        MessageBase Msg = MessageBase.FromBytes(Data);
-                        OnMessageReceived(Msg);
+                            MessageBase Msg = MessageBase.FromBytes(Data);
+                            try
+                            {
+                                OnMessageReceived(Msg);
+                            }
+                            catch
+                            {
+                                //处理方法出错时继续接收
+                            }
+                        }
                     }
                     else
                     {
-                        Thread.Sleep(100);
+                        //对端已关闭连接
+                        Disconnect();
+                        return;
                     }
 
                     lock (_InstanceLock)
@@ -333,7 +370,8 @@ namespace quaravel.IntegratedMarketing.GenericMessage.PortComm
             }
             catch
             {
-                //do nothing.
+                //读取出错，连接已不可用
+                Disconnect();
             }
         }
         #endregion 私有方法

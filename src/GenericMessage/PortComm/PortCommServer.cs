@@ -130,9 +130,20 @@ namespace quaravel.IntegratedMarketing.GenericMessage.PortComm
         /// </summary>
         public PortCommServer()
         {
-            _Port = rd.Next(10000, 65536);
-            _Listen = new TcpListener(IPAddress.Parse("127.0.0.1"), _Port);
-            _Listen.Start();
+            while (true)
+            {
+                _Port = rd.Next(10000, 65536);
+                _Listen = new TcpListener(IPAddress.Parse("127.0.0.1"), _Port);
+                try
+                {
+                    _Listen.Start();
+                    break;
+                }
+                catch (SocketException e) when (e.SocketErrorCode == SocketError.AddressAlreadyInUse)
+                {
+                    //端口已被占用，另选一个
+                }
+            }
 
             Thread AccpetThread = new Thread(AcceptClient);
             AccpetThread.IsBackground = true;
@@ -341,13 +352,16 @@ namespace quaravel.IntegratedMarketing.GenericMessage.PortComm
                 DateTime dt = DateTime.Now;
                 while ((DateTime.Now - dt).TotalMilliseconds < 60000)  //60s
                 {
-                    if (!WaitList.ContainsKey(Message.MessageId))
-                        break;
-
-                    if (WaitList[Message.MessageId] != null)
+                    lock (_WaitListLock)
                     {
-                        Obj = (MessageBase)WaitList[Message.MessageId];
-                        break;
+                        if (!WaitList.ContainsKey(Message.MessageId))
+                            break;
+
+                        if (WaitList[Message.MessageId] != null)
+                        {
+                            Obj = (MessageBase)WaitList[Message.MessageId];
+                            break;
+                        }
                     }
 
                     Thread.Sleep(100);
@@ -374,10 +388,14 @@ namespace quaravel.IntegratedMarketing.GenericMessage.PortComm
         public MessageBase SendWaitResponse<T>(Guid ConnID, MessageBase Message)
         {
             Guid Empty = Guid.Empty;
-            if (Empty.Equals(ConnID) || Message == null || !ConnList.ContainsKey(ConnID))
-                return null;
+            PortCommConnection Conn;
+            lock (_ConnListLock)
+            {
+                if (Empty.Equals(ConnID) || Message == null || !ConnList.TryGetValue(ConnID, out Conn))
+                    return null;
+            }
 
-            return ConnList[ConnID].SendWaitResponse(Message);
+            return Conn.SendWaitResponse(Message);
         }
 
         /// <summary>
