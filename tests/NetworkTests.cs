@@ -74,6 +74,10 @@ namespace Tests
             Assert.Equal(9, list.Count);
             Assert.DoesNotContain(list, s => s.SoftName == "QQ营销软件专业版" || s.SoftName == "别家软件");
             Assert.All(list.Skip(2), s => Assert.Equal("免费", s.ProUser));
+
+            server.Stop();
+            BoxDataExecute.getUserCenterInfo();
+            Assert.Empty(BoxDataExecute.userInfoList);
         }
 
         [Fact]

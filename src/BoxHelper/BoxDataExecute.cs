@@ -258,6 +258,8 @@ namespace BoxHelper
             userInfoList = new List<userInfo>();
             var list = new List<string> { "YY营销软件", "企业QQ营销软件", "QQ营销软件专业版", "QQ营销软件标准版", "邮件营销软件", "营销QQ辅助软件", "不加群提取群成员软件" ,"客户综合采集软件", "微信营销软件（PC版）", "QQ综合采集软件" };
             string result = GetUrl.GetUrlText(new Uri(string.Format("http://vendor-portal.example//index.php?m=home&c=UserSoftInterface&a=UserSoft&username={0}", boxData.sUserName)));
+            if (result == null) //用户中心无法访问
+                return;
             result = UnicodeToGB(result);
             JSonReader reader = new JSonReader();
             reader.ReadAsJSonObject(result);
