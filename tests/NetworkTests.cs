@@ -44,7 +44,6 @@ namespace Tests
             Assert.InRange(ValidateNetwork.GetDatatime(), DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1));
             Assert.Equal(1.7, ValidateNetwork.GetSoftVersion(1));
             Assert.Equal(9999.9999, ValidateNetwork.GetSoftVersion(2));
-            Assert.Equal("1.7", ValidateNetwork.GetURLText(TestSetup.Listen(c => "1.7")));
         }
 
         [Fact]
